@@ -14,7 +14,7 @@ using Updater.Annotations;
 using Updater.DataContractModels;
 using Updater.Localization;
 using Updater.UtillsClasses;
-using Updater.ZipNew.Zip;
+using Ionic.Zip;
 using Updater.Models;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;

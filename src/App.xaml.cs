@@ -1,0 +1,6 @@
+namespace Updater
+{
+  public partial class App
+  {
+  }
+}

@@ -1,0 +1,75 @@
+namespace Updater.DataContractModels
+{
+  public class UpdateConfig
+  {
+    public string UpdaterTitle { get; set; }
+    public bool StartCheck { get; set; }
+    public bool NotDeleteTmp { get; set; }
+    public int UpdaterVersion { get; set; }
+    public string SelfUpdatePath { get; set; }
+    public string SiteLink { get; set; }
+    public string ForumLink { get; set; }
+    public string DonationLink { get; set; }
+    public string SupportLink { get; set; }
+    public string TelegramLink { get; set; }
+    public string CabinetLink { get; set; }
+    public string YouTubeLink { get; set; }
+    public string FBLink { get; set; }
+    public string DiscordLink { get; set; }
+    public string RadioLink { get; set; }
+    public string PatchPathx500 { get; set; }
+    public string PatchPathx500Mirror { get; set; }
+    public string PatchPathx20 { get; set; }
+    public string PatchPathx20Mirror { get; set; }
+    public string PatchPathx20_winter { get; set; }
+    public string PatchPathx20_winterMirror { get; set; }
+    public string PatchPathx40_winter { get; set; }
+    public string PatchPathx40_winterMirror { get; set; }
+    public string GameStartPathx500 { get; set; }
+    public string GameStartPathx20 { get; set; }
+    public string GameStartPathx20winter { get; set; }
+    public string GameStartPathx40winter { get; set; }
+    public string Title1Ru { get; set; }
+    public string Title2Ru { get; set; }
+    public string BodyRu { get; set; }
+    public string Title1En { get; set; }
+    public string Title2En { get; set; }
+    public string BodyEn { get; set; }
+    public string Server_1_Name { get; set; }
+    public string Desc_Server_1_ru { get; set; }
+    public string Desc_Server_1_en { get; set; }
+    public string Desc_Server_1_uk { get; set; }
+    public string Desc_Server_1_es { get; set; }
+    public string Name_Server_1_ru { get; set; }
+    public string Name_Server_1_en { get; set; }
+    public string Name_Server_1_uk { get; set; }
+    public string Name_Server_1_es { get; set; }
+    public string Server_2_Name { get; set; }
+    public string Desc_Server_2_ru { get; set; }
+    public string Desc_Server_2_en { get; set; }
+    public string Desc_Server_2_uk { get; set; }
+    public string Desc_Server_2_es { get; set; }
+    public string Name_Server_2_ru { get; set; }
+    public string Name_Server_2_en { get; set; }
+    public string Name_Server_2_uk { get; set; }
+    public string Name_Server_2_es { get; set; }
+    public string Server_3_Name { get; set; }
+    public string Desc_Server_3_ru { get; set; }
+    public string Desc_Server_3_en { get; set; }
+    public string Desc_Server_3_uk { get; set; }
+    public string Desc_Server_3_es { get; set; }
+    public string Name_Server_3_ru { get; set; }
+    public string Name_Server_3_en { get; set; }
+    public string Name_Server_3_uk { get; set; }
+    public string Name_Server_3_es { get; set; }
+    public string Server_4_Name { get; set; }
+    public string Desc_Server_4_ru { get; set; }
+    public string Desc_Server_4_en { get; set; }
+    public string Desc_Server_4_uk { get; set; }
+    public string Desc_Server_4_es { get; set; }
+    public string Name_Server_4_ru { get; set; }
+    public string Name_Server_4_en { get; set; }
+    public string Name_Server_4_uk { get; set; }
+    public string Name_Server_4_es { get; set; }
+  }
+}

@@ -1,0 +1,9 @@
+using Updater.Models;
+
+namespace Updater.DataContractModels
+{
+  public class UpdateInfoModel
+  {
+    public FolderModel Folder { get; set; }
+  }
+}

@@ -1,0 +1,7 @@
+namespace Updater.Localization
+{
+  public static class LangInfo
+  {
+    public static Languages Lang { get; set; }
+  }
+}

@@ -1,0 +1,8 @@
+namespace Updater.UtillsClasses
+{
+  public enum UpdateTypes
+  {
+    Quick,
+    Full
+  }
+}
