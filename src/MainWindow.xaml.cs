@@ -1104,7 +1104,7 @@ namespace Updater
       try
       {
         String gamePath = GetCurrentGamePath();
-        return File.Exists(gamePath);
+        return File.Exists(Path.Combine(SavePath, gamePath));
       }
       catch
       {
@@ -1219,7 +1219,7 @@ namespace Updater
     private string FIRST_LINK = "http://updates.example/updtr1/";
     private string _updateUrl = "http://updates.example/updtr1/";
     private const string SECOND_LINK = "http://mirror-updates.example/updtr1/";
-    private string _savePath = AppDomain.CurrentDomain.BaseDirectory;
+    private string _savePath = string.IsNullOrEmpty(Properties.Settings.Default.SavePath) ? AppDomain.CurrentDomain.BaseDirectory : Properties.Settings.Default.SavePath;
     private bool _isBusy = false;
     System.Threading.CancellationTokenSource _cts = new System.Threading.CancellationTokenSource();
     private readonly UpdateConfig _updateConfig = new UpdateConfig();
