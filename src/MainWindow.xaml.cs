@@ -1457,8 +1457,8 @@ namespace Updater
       OnPropertyChanged("Info");
       Cancel.Content = "CANCEL";
       Cancel_q.Content = "CANCEL";
-      TrayQC.Header = "Full check".ToUpperInvariant();
-      TrayFC.Header = "Fast check".ToUpperInvariant();
+      TrayQC.Header = "Fast check".ToUpperInvariant();
+      TrayFC.Header = "Full check".ToUpperInvariant();
       TrayStart.Header = "Start";
       TrayExit.Header = "Exit";
       StartButton.Content = "START GAME";
@@ -1505,8 +1505,8 @@ namespace Updater
       OnPropertyChanged("Info");
       Cancel.Content = "СКАСУВАТИ";
       Cancel_q.Content = "СКАСУВАТИ";
-      TrayQC.Header = "Повна перевірка".ToUpperInvariant();
-      TrayFC.Header = "Швидка перевірка".ToUpperInvariant();
+      TrayQC.Header = "Швидка перевірка".ToUpperInvariant();
+      TrayFC.Header = "Повна перевірка".ToUpperInvariant();
       TrayStart.Header = "Пуск";
       TrayExit.Header = "Вийти";
       StartButton.Content = "ПОЧАТИ ГРУ";
