@@ -99,6 +99,7 @@ namespace Updater
     private void Update(UpdateTypes type, string updateUrl, string altUpdaterUrl, System.Threading.CancellationToken token)
     {
       ProgressFull = 0;
+      _hasError = false;
       Info = _initText;
       var savePath = SavePath;
       ProgressFull += 2;
@@ -274,13 +275,13 @@ namespace Updater
       {
         var downloadTasks = new List<Task>();
 
-        // Вычисляем исходное количество файлов для скачивания, чтобы понять когда остановиться
-        int totalFilesToDownload = _downloadQueue.Count;
+        // Файлы, которые ещё не скачаны, не распакованы и не проверены, чтобы понять когда остановиться
+        _filesToFinish = _downloadQueue.Count;
 
         try
         {
-          // Цикл пока очередь не пуста
-          while (totalFilesToDownload > 0 || _downloadQueue.Any())
+          // Цикл, пока не готовы все файлы: распаковка может вернуть файл в очередь
+          while (_filesToFinish > 0 || _downloadQueue.Any())
           {
             //Если подтверждение необходимо заново скачать файл ждем 
             while (IsQuestion)
@@ -291,8 +292,6 @@ namespace Updater
 
             if (_downloadQueue.TryDequeue(out var file))
             {
-              totalFilesToDownload--;
-
               // Важно: обёртываем код запуска нового таска в try/finally
               // так если выбросится исключение или отмена, не будет двойного release().
               bool semaphoreAcquired = false;
@@ -322,6 +321,7 @@ namespace Updater
                     catch (Exception e)
                     {
                       _hasError = true;
+                      Interlocked.Decrement(ref _filesToFinish);
                       var errorMsg = new LocString("Не удалось скачать " + file.Name + " [" + e.Message + "]",
                                                    "Error download " + file.Name + " [" + e.Message + "]",
                                                    "Помилка завантаження " + file.Name + " [" + e.Message + "]",
@@ -394,6 +394,7 @@ namespace Updater
     }
 
     private ulong bytesReceivedAtLastTick = 0;
+    private int _filesToFinish;
     private ulong allBytes = 0;
     private readonly object _allBytesLock = new object();
     private readonly object _bytesLock = new object();
@@ -508,6 +509,7 @@ namespace Updater
                     {
                       // Удаляем загрузочный .zip
                       File.Delete(filePath + ".zip");
+                      Interlocked.Decrement(ref _filesToFinish);
 
                       ulong downloaded;
                       ulong total;
@@ -583,6 +585,7 @@ namespace Updater
                       else
                       {
                         _hasError = true;
+                        Interlocked.Decrement(ref _filesToFinish);
                         var errorMsg = new LocString($"Не удалось распаковать {file.Name} после {retryCount} попыток",
                                                      $"Failed to unpack {file.Name} after {retryCount} attempts",
                                                      $"Не вдалося розпакувати {file.Name} після {retryCount} спроб",
@@ -642,6 +645,7 @@ namespace Updater
                     else
                     {
                       _hasError = true;
+                      Interlocked.Decrement(ref _filesToFinish);
                       var errorMsg = new LocString($"Не удалось распаковать {file.Name} после {retryCount} попыток: {ex.Message}",
                                                    $"Failed to unpack {file.Name} after {retryCount} attempts: {ex.Message}",
                                                    $"Не вдалося розпакувати {file.Name} після {retryCount} спроб: {ex.Message}",
@@ -750,7 +754,7 @@ namespace Updater
                 fileStream.Write(downloadBuffer, 0, bytesSize);
 
                 // Учитываем, что скачали новые bytesSize
-                lock (_allBytesLock)
+                lock (_bytesLock)
                 {
                   allBytes += (ulong)bytesSize;
                 }
@@ -779,6 +783,10 @@ namespace Updater
           }
         }
 
+      }
+      catch (OperationCanceledException)
+      {
+        throw;
       }
       catch (Exception e)
       {
@@ -1003,7 +1011,7 @@ namespace Updater
         var lightFolder = Path.Combine(folder, "x500");
         var x20 = Path.Combine(folder, "x20");
         var x20winter = Path.Combine(folder, "x20-winter");
-        var fullFolder = Path.Combine(folder, "x20-winter");
+        var fullFolder = Path.Combine(folder, "x40-winter");
         if (LightPatch.IsChecked == true)
         {
           CopyServer(lightFolder, folder);

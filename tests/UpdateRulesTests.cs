@@ -38,9 +38,9 @@ namespace Updater.Tests
         .Select(f => Path.Combine(f.Path, f.Name)).ToList();
       var quickFiles = UpdateUtills.GetAllFileInfos(updateInfo.Folder, UpdateTypes.Quick, updateInfo.Folder.Name);
 
-      Assert.Equal(8, full.Count);
+      Assert.Equal(10, full.Count);
       Assert.Contains(Path.Combine("patch", "version.txt"), full);
-      Assert.Equal(4, quickFiles.Count);
+      Assert.Equal(5, quickFiles.Count);
       Assert.All(quickFiles, f => Assert.True(f.QuickCheck));
       Assert.Empty(quickFiles.Select(f => Path.Combine(f.Path, f.Name)).Except(full));
 
