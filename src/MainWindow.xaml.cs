@@ -275,7 +275,7 @@ namespace Updater
       {
         var downloadTasks = new List<Task>();
 
-        // Файлы, которые ещё не скачаны, не распакованы и не проверены, чтобы понять когда остановиться
+        // Файлы, которые ещё не прошли скачивание, распаковку и проверку, чтобы понять когда остановиться
         _filesToFinish = _downloadQueue.Count;
 
         try
@@ -396,7 +396,6 @@ namespace Updater
     private ulong bytesReceivedAtLastTick = 0;
     private int _filesToFinish;
     private ulong allBytes = 0;
-    private readonly object _allBytesLock = new object();
     private readonly object _bytesLock = new object();
     private ulong _totalBytesToDownload = 0;
     private ulong _downloadedBytes = 0;
