@@ -791,7 +791,7 @@ namespace Updater
       {
         if (retry)
         {
-          if (File.Exists(savePath)) File.Delete(savePath);
+          if (File.Exists(savePath) && (e as WebException)?.Status == WebExceptionStatus.ProtocolError) File.Delete(savePath);
           Download(savePath, remotePath, file, token, false);
         }
         else
