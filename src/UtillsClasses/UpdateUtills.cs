@@ -43,7 +43,7 @@ namespace Updater.UtillsClasses
       using (var md5 = MD5.Create())
       using (var stream = File.OpenRead(filePath))
       {
-        return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty).ToLowerInvariant();
+        return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty);
       }
     }
   }
