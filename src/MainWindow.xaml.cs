@@ -1202,7 +1202,7 @@ namespace Updater
           {
             string resource = System.Windows.Application.ResourceAssembly.GetName().Name + ".exe";
             string file = Path.GetFileName(Assembly.GetEntryAssembly().Location);
-            Process.Start(upd, _updateConfig.SelfUpdatePath + " " + resource + " " + file);
+            Process.Start(upd, "\"" + _updateConfig.SelfUpdatePath + "\" \"" + resource + "\" \"" + file + "\"");
             System.Windows.Application.Current.Shutdown();
           }
           else
