@@ -271,7 +271,7 @@ namespace Updater
       timer.Start();
 
       // Семафор на количество одновременных скачиваний
-      using (var semaphore = new SemaphoreSlim(4, 4))
+      using (var semaphore = new SemaphoreSlim(MaxParallelDownloads, MaxParallelDownloads))
       {
         var downloadTasks = new List<Task>();
 
@@ -1341,7 +1341,7 @@ namespace Updater
         switch (cultureInfo.ToString())
         {
           case "ru-RU":
-            Properties.Settings.Default.Lang = 0;
+            Properties.Settings.Default.Lang = (int)Localization.Languages.Rus;
             break;
           case "es-ES": // Spain
           case "es-MX": // Mexico
@@ -1363,10 +1363,10 @@ namespace Updater
           case "es-PA": // Panama
           case "es-UY": // Uruguay
           case "es-PR": // Puerto Rico
-            Properties.Settings.Default.Lang = 3; // 3 is the enum for Spanish (Es)
+            Properties.Settings.Default.Lang = (int)Localization.Languages.Es;
             break;
           default:
-            Properties.Settings.Default.Lang = 1;
+            Properties.Settings.Default.Lang = (int)Localization.Languages.Eng;
             break;
         }
         Properties.Settings.Default.Save();
@@ -1413,7 +1413,7 @@ namespace Updater
 
     private void radioButton_RUS_Checked(object sender, RoutedEventArgs e)
     {
-      Properties.Settings.Default.Lang = 0;
+      Properties.Settings.Default.Lang = (int)Localization.Languages.Rus;
       Localization.LangInfo.Lang = Localization.Languages.Rus;
       OnPropertyChanged("Info");
       Cancel_q.Content = "ОТМЕНА";
@@ -1459,7 +1459,7 @@ namespace Updater
 
     private void radioButton_ENG_Checked(object sender, RoutedEventArgs e)
     {
-      Properties.Settings.Default.Lang = 1;
+      Properties.Settings.Default.Lang = (int)Localization.Languages.Eng;
       Localization.LangInfo.Lang = Localization.Languages.Eng;
       OnPropertyChanged("Info");
       Cancel.Content = "CANCEL";
@@ -1507,7 +1507,7 @@ namespace Updater
 
     private void radioButton_Ua_Checked(object sender, RoutedEventArgs e)
     {
-      Properties.Settings.Default.Lang = 2;
+      Properties.Settings.Default.Lang = (int)Localization.Languages.Ua;
       Localization.LangInfo.Lang = Localization.Languages.Ua;
       OnPropertyChanged("Info");
       Cancel.Content = "СКАСУВАТИ";
@@ -1552,7 +1552,7 @@ namespace Updater
     }
     private void radioButton_ES_Checked(object sender, RoutedEventArgs e)
     {
-      Properties.Settings.Default.Lang = 3;
+      Properties.Settings.Default.Lang = (int)Localization.Languages.Es;
       Localization.LangInfo.Lang = Localization.Languages.Es;
       OnPropertyChanged("Info");
       Cancel.Content = "CANCELAR";

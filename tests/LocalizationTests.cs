@@ -11,7 +11,7 @@ namespace Updater.Tests
       var text = new LocString("ru", "en", "ua", "es");
       LangInfo.Lang = Languages.Ua;
       Assert.Equal("ua", text.GetLocStr);
-      LangInfo.Lang = (Languages)0;
+      LangInfo.Lang = Languages.Rus;
       Assert.Equal("ru", text.GetLocStr);
       LangInfo.Lang = Languages.Es;
       Assert.Equal("es", text.GetLocStr);
