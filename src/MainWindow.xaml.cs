@@ -137,7 +137,7 @@ namespace Updater
 
       ProgressFull += 3;
       Info = _checkFiles;
-      var filesForUpdate = CheckFilesAsync(allFiles, savePath, token,type);
+      var filesForUpdate = CheckFiles(allFiles, savePath, token,type);
 
       token.ThrowIfCancellationRequested();
 
@@ -159,7 +159,7 @@ namespace Updater
 
     }
 
-      public FileModel[] CheckFilesAsync(IEnumerable<FileModel> files, string rootPath, System.Threading.CancellationToken token, UpdateTypes type)
+      public FileModel[] CheckFiles(IEnumerable<FileModel> files, string rootPath, System.Threading.CancellationToken token, UpdateTypes type)
       {
           // Преобразуем в List для обращения по индексу
           var filesList = files.ToList();
@@ -1010,7 +1010,7 @@ namespace Updater
         var lightFolder = Path.Combine(folder, "x500");
         var x20 = Path.Combine(folder, "x20");
         var x20winter = Path.Combine(folder, "x20-winter");
-        var fullFolder = Path.Combine(folder, "x40-winter");
+        var x40winter = Path.Combine(folder, "x40-winter");
         if (LightPatch.IsChecked == true)
         {
           CopyServer(lightFolder, folder);
@@ -1021,7 +1021,7 @@ namespace Updater
         }
         else if (Serverx40.IsChecked == true)
         {
-          CopyServer(fullFolder, folder);
+          CopyServer(x40winter, folder);
         }
         else
         {
@@ -1311,16 +1311,15 @@ namespace Updater
     {
       try
       {
-        var updateConfig = DownloadUtills.GetUpdateConfig(FIRST_LINK);
-        return updateConfig;
+        return DownloadUtills.GetUpdateConfig(FIRST_LINK);
       }
       catch(Exception e)
       {
         try
         {
-          var snachUpdateConfig = DownloadUtills.GetUpdateConfig(SECOND_LINK);
+          var mirrorUpdateConfig = DownloadUtills.GetUpdateConfig(SECOND_LINK);
           _updateUrl = SECOND_LINK;
-          return snachUpdateConfig;
+          return mirrorUpdateConfig;
         }
         catch (Exception)
         {
