@@ -481,7 +481,7 @@ namespace Updater
                   {
                     token.ThrowIfCancellationRequested();
 
-                    // (1) Обновляем Info в UI-потоке
+                    // Обновляем Info в UI-потоке
                     Dispatcher.BeginInvoke((Action)(() =>
                         Info = new LocString("Распаковаем " + file.Name, "Unpacking " + file.Name, "Розпакування " + file.Name, null)
                     ));
@@ -491,14 +491,13 @@ namespace Updater
                         File.Exists(Path.Combine(SavePath, file.SavePath, file.Name + ".tmp")))
                       File.Delete(Path.Combine(SavePath, file.SavePath, file.Name + ".tmp"));
 
-                    // (Ваши пути для распаковки)
                     var filePath = Path.Combine(SavePath, file.SavePath, file.Name);
                     var fileFolderPath = Path.Combine(SavePath, file.SavePath);
                     
-                    // (2) Выполняем распаковку (в фоне)
+                    // Выполняем распаковку (в фоне)
                     Unpacking(fileFolderPath, filePath, token);
 
-                    // (3) Снова говорим пользователю, что проверяем
+                    // Снова говорим пользователю, что проверяем
                     Dispatcher.BeginInvoke((Action)(() =>
                         Info = new LocString("Проверяем " + file.Name, "Checking " + file.Name, "Перевірка " + file.Name, null)
                     ));
